@@ -129,18 +129,19 @@ namespace Hi.WpfPlus.Disp
 
         /// <summary>
         /// When a DispEngine arrives as DataContext, the old one is terminated and unhooked, and
-        /// the new one starts at the pane's current size.
+        /// the new one starts at the pane's current size. The control's own engine stands in while
+        /// DataContext is no DispEngine.
         /// </summary>
         private unsafe void CanvasDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            var preDispEngine = e.OldValue as DispEngine;
-            var newDispEngine = e.NewValue as DispEngine;
-            if (preDispEngine != null)
+            var preDispEngine = e.OldValue as DispEngine ?? ownDispEngine;
+            var newDispEngine = e.NewValue as DispEngine ?? ownDispEngine;
+            if (preDispEngine != newDispEngine)
             {
                 preDispEngine.Terminate();
                 preDispEngine.FrameReady -= RenderingCanvas_BufferSwapped;
             }
-            if (newDispEngine != null)
+            if (preDispEngine != newDispEngine)
             {
                 newDispEngine.FrameReady += RenderingCanvas_BufferSwapped;
                 newDispEngine.Start((int)DisplayerPane.RenderSize.Width, (int)DisplayerPane.RenderSize.Height);
@@ -176,7 +177,12 @@ namespace Hi.WpfPlus.Disp
         }
         #endregion // Power management
 
-        public DispEngine DispEngine { get; }= new DispEngine();
+        /// <summary>
+        /// The DispEngine given as DataContext, else the control's own; input, size and visibility
+        /// go to the engine whose frames are painted.
+        /// </summary>
+        public DispEngine DispEngine => DataContext as DispEngine ?? ownDispEngine;
+        private readonly DispEngine ownDispEngine = new DispEngine();
 
         private unsafe void RenderingCanvas_Loaded(object sender, RoutedEventArgs e)
         {
@@ -294,12 +300,13 @@ namespace Hi.WpfPlus.Disp
 
         private void RenderingCanvas_KeyUp(object? sender, KeyEventArgs e)
         {
-            DispEngine.KeyUp(WpfKeyToW3C(e.Key));
+            // Alt, F10 and keys pressed with Alt come as Key.System, with the real key in SystemKey.
+            DispEngine.KeyUp(WpfKeyToW3C(e.Key == Key.System ? e.SystemKey : e.Key));
         }
 
         private void RenderingCanvas_KeyDown(object? sender, KeyEventArgs e)
         {
-            var code = WpfKeyToW3C(e.Key);
+            var code = WpfKeyToW3C(e.Key == Key.System ? e.SystemKey : e.Key);
             DispEngine.KeyDown(code);
             // This table names which key strings drive the built-in view transforms: home view,
             // paging, F1 to F4, Shift modifier and arrow rotation.
@@ -386,7 +393,7 @@ namespace Hi.WpfPlus.Disp
                     // 관리되는 상태(관리되는 개체)를 삭제합니다.
                     // 상태 변경 이벤트 구독 해제
                     Microsoft.Win32.SystemEvents.PowerModeChanged -= SystemEvents_PowerModeChanged;
-                    DispEngine.Dispose();
+                    ownDispEngine.Dispose();
                 }
 
                 disposedValue = true;

@@ -33,6 +33,9 @@ namespace Hi.WpfPlus.Disp
             // with that key opens a new one.
             if (!KeyToWindowDictionary.TryGetValue(key, out var rs))
             {
+                // The Application must exist before the window, or closing the window never ends
+                // RunApplication's loop.
+                _ = Application.Current ?? new System.Windows.Application();
                 rs = new RenderingWindow() { Title = key };
                 rs.Closed += (s, e) => KeyToWindowDictionary.TryRemove(key, out _);
                 KeyToWindowDictionary[key] = rs;
@@ -75,7 +78,7 @@ namespace Hi.WpfPlus.Disp
         /// </summary>
         public static void RunApplication()
         {
-            var app=new System.Windows.Application();
+            var app = Application.Current ?? new System.Windows.Application();
             // Unlike the demo, the loop runs until every keyed window is closed.
             app.ShutdownMode = ShutdownMode.OnLastWindowClose;
             app.Run();
