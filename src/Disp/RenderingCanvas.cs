@@ -140,9 +140,7 @@ namespace Hi.WpfPlus.Disp
             {
                 preDispEngine.Terminate();
                 preDispEngine.FrameReady -= RenderingCanvas_BufferSwapped;
-            }
-            if (preDispEngine != newDispEngine)
-            {
+
                 newDispEngine.FrameReady += RenderingCanvas_BufferSwapped;
                 newDispEngine.Start((int)DisplayerPane.RenderSize.Width, (int)DisplayerPane.RenderSize.Height);
 
