@@ -20,7 +20,7 @@ namespace Hi.WpfPlus.Disp
             Title = "RenderingWindow";
             Height = 450;
             Width = 800;
-            this.StateChanged += RenderingWind_StateChanged;
+            this.StateChanged += RenderingWindow_StateChanged;
 
             var can = new RenderingCanvas();
             can.BorderThickness = new Thickness(1);
@@ -28,7 +28,7 @@ namespace Hi.WpfPlus.Disp
             this.Content = can;
         }
 
-        private void RenderingWind_StateChanged(object? sender, EventArgs e)
+        private void RenderingWindow_StateChanged(object? sender, EventArgs e)
         {
             this.RenderingCanvas.DispEngine.IsVisible = !(WindowState == WindowState.Minimized);
         }
