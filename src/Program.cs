@@ -34,16 +34,16 @@ namespace Hi.WpfPlus
             // engine down.
             app.ShutdownMode = ShutdownMode.OnMainWindowClose;
 
-            var rs = new RenderingWindow();
-            rs.Title = "Demo WPF RenderingCanvas";
+            var window = new RenderingWindow();
+            window.Title = "Demo WPF RenderingCanvas";
 
 
-            rs.RenderingCanvas.DispEngine.Displayee = new DispList(
+            window.RenderingCanvas.DispEngine.Displayee = new DispList(
                 new Hi.Disp.Flag.CoordinateDrawing(),
                 new Stl(Box3d.CenterUnitBox).ToFaceDrawing()
             );
-            rs.RenderingCanvas.DispEngine.SetViewToHomeView();
-            return app.Run(rs);
+            window.RenderingCanvas.DispEngine.SetViewToHomeView();
+            return app.Run(window);
         }
     }
 }

@@ -22,10 +22,10 @@ namespace Hi.WpfPlus.Disp
             Width = 800;
             this.StateChanged += RenderingWindow_StateChanged;
 
-            var can = new RenderingCanvas();
-            can.BorderThickness = new Thickness(1);
-            can.BorderBrush = System.Windows.Media.Brushes.Black;
-            this.Content = can;
+            var canvas = new RenderingCanvas();
+            canvas.BorderThickness = new Thickness(1);
+            canvas.BorderBrush = System.Windows.Media.Brushes.Black;
+            this.Content = canvas;
         }
 
         private void RenderingWindow_StateChanged(object? sender, EventArgs e)

@@ -31,23 +31,23 @@ namespace Hi.WpfPlus.Disp
         {
             // Reuses the window open under this key; it is removed when closed, so a later call
             // with that key opens a new one.
-            if (!KeyToWindowDictionary.TryGetValue(key, out var rs))
+            if (!KeyToWindowDictionary.TryGetValue(key, out var window))
             {
                 // The Application must exist before the window, or closing the window never ends
                 // RunApplication's loop.
                 _ = Application.Current ?? new System.Windows.Application();
-                rs = new RenderingWindow() { Title = key };
-                rs.Closed += (s, e) => KeyToWindowDictionary.TryRemove(key, out _);
-                KeyToWindowDictionary[key] = rs;
-                rs.Show();
+                window = new RenderingWindow() { Title = key };
+                window.Closed += (s, e) => KeyToWindowDictionary.TryRemove(key, out _);
+                KeyToWindowDictionary[key] = window;
+                window.Show();
             }
 
-            var e = rs.GetDispEngine();
+            var engine = window.GetDispEngine();
 
             // A null displayee leaves the current scene as it is.
             if (config.Displayee != null)
             {
-                e.Displayee = config.Displayee;
+                engine.Displayee = config.Displayee;
             }
             if (config.SketchView == null)
             {
@@ -57,7 +57,7 @@ namespace Hi.WpfPlus.Disp
             }
             if (config.SketchView != null)
             {
-                e.SketchView = config.SketchView;
+                engine.SketchView = config.SketchView;
             }
         }
 
