@@ -63,8 +63,7 @@ namespace Hi.WpfPlus.Disp
 
         public static DispEngineConfig Call(string title, params IDisplayee[] displayees)
         {
-            var config = DispFrameUtil.Call(title, displayees);
-            return config;
+            return DispFrameUtil.Call(title, displayees);
         }
 
         public static void RunApplication(string title, params IDisplayee[] displayees)
