@@ -217,7 +217,7 @@ namespace Hi.WpfPlus.Disp
         private unsafe void RenderingCanvas_BufferSwapped(byte* data, int w, int h, FramePins pins)
         {
             // A null buffer means there is no frame to show.
-            if ((nint)data == 0)
+            if (data == null)
             {
                 return;
             }
@@ -236,7 +236,7 @@ namespace Hi.WpfPlus.Disp
                 // The stride is one row of pixels, w*4 bytes.
                 var bitmap = BitmapSource.Create(w, h, 1, 1, PixelFormats.Bgra32, null, bytes, w * 4);
                 DisplayerPane.Background = new ImageBrush(bitmap);
-            }); ;
+            });
         }
 
         private void RenderingCanvas_SizeChanged(object? sender, SizeChangedEventArgs e)
@@ -272,8 +272,8 @@ namespace Hi.WpfPlus.Disp
                 Key.Delete => "Delete",
                 Key.Insert => "Insert",
                 Key.Space => " ",
-                >= Key.A and <= Key.Z => ((char)(((int)'a') + (key - Key.A))).ToString(),
-                >= Key.D0 and <= Key.D9 => ((char)(((int)'0') + (key - Key.D0))).ToString(),
+                >= Key.A and <= Key.Z => ((char)('a' + (key - Key.A))).ToString(),
+                >= Key.D0 and <= Key.D9 => ((char)('0' + (key - Key.D0))).ToString(),
                 >= Key.F1 and <= Key.F12 => key switch
                 {
                     Key.F1 => "F1",
@@ -344,8 +344,8 @@ namespace Hi.WpfPlus.Disp
         {
             // A standard wheel notch is 120, so one notch gives 1. Partial deltas from
             // smooth-scroll devices truncate to 0.
-            DispEngine.MouseWheel(0, e.Delta / 120);
-            DispEngine.MouseWheelTransform(0, e.Delta / 120, 0.2);
+            DispEngine.MouseWheel(0, e.Delta / Mouse.MouseWheelDeltaForOneLine);
+            DispEngine.MouseWheelTransform(0, e.Delta / Mouse.MouseWheelDeltaForOneLine, 0.2);
         }
 
         private void RenderingCanvas_MouseUp(object? sender, MouseButtonEventArgs e)
